@@ -907,13 +907,13 @@ namespace Valravia.PowerManagement
                         return false;
                     }
                 }
-                powerButtonAction = isHibernate;
             }
             else
             {
                 DebugLogger.WriteLine("[ERROR]Failed to set power button action!");
                 return false;
             }
+            powerButtonAction = isHibernate;
             // The config file must already exist, because SaveConfigFile returns false otherwise,
             // even when the system change itself succeeded.
             if (!SaveConfigFile())

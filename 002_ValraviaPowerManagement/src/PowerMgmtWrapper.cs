@@ -288,7 +288,8 @@ namespace Valravia.PowerManagement
                 }
             }
 
-            // set regular shutdown
+            // set regular shutdown, hibernating when the power button does
+            scheduler.IsHibernate = powerMgmt.PowerButtonAction;
             scheduler.SetTaskScheduler();
 
             // verify power schemes
