@@ -154,7 +154,7 @@ namespace Valravia.PowerManagement
                 // The freed tail slots take the months after the last kept slot. They run in
                 // ascending order, so each one reads its predecessor's month after that month has
                 // already been set.
-                for (int i = n; i < apcArray.Length; i++)
+                for (int i = apcArray.Length - n; i < apcArray.Length; i++)
                 {
                     int Year = apcArray[i - 1].Year;
                     int Month = apcArray[i - 1].Month + 1;
