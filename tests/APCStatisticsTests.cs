@@ -87,5 +87,22 @@ namespace Valravia.PowerManagement.Tests
             }
             Assert.Equal(7.25, loaded.APCArray[2].HoursUserDefined);
         }
+
+        [Fact]
+        public void AvgPowerConsumption_CarbonAgainstTheGamePlan()
+        {
+            AvgPowerConsumption month = new AvgPowerConsumption(45, 30, 35, 25, 28);
+            month.Init(2031, 1, 100, 0, 0, 2000, 0);
+
+            // 54.5 kWh drawn; 94.5 kWh on the Game plan for the same hours.
+            Assert.Equal(54.5 * AvgPowerConsumption.CarbonEmissionFactor, month.CarbonEmissions, 9);
+            Assert.Equal(40 * AvgPowerConsumption.CarbonEmissionFactor, month.CarbonEmissionsReduced, 9);
+            Assert.Equal((int)(40 * AvgPowerConsumption.CarbonEmissionFactor / AvgPowerConsumption.CarbonPerTree), month.TreeCount);
+            Assert.Equal(100.0 / 2100 * 100, month.gamePlanRatio, 9);
+
+            month.Init(2031, 2, 0, 0, 0, 0, 0);
+            Assert.Equal(0, month.officePlanRatio);
+            Assert.Equal(0, month.TreeCount);
+        }
     }
 }

@@ -533,7 +533,7 @@ namespace Valravia.PowerManagement
         private static bool SystemHibernate()
         {
             // The first argument true asks SetSuspendState for hibernate rather than sleep.
-            return PowrProf.SetSuspendState(true, false, false);
+            return SystemProf.EnableShutdownPrivilege() && PowrProf.SetSuspendState(true, false, false);
         }
     }
 }

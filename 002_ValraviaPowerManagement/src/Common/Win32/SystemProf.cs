@@ -62,7 +62,7 @@ namespace Valravia.PowerManagement.Common.Win32
         public const uint RRF_RT_REG_DWORD = 0x00000010;
         public static readonly IntPtr HKEY_LOCAL_MACHINE = new IntPtr(unchecked((int)0x80000002));
 
-        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
+        [DllImport("kernel32.dll", EntryPoint = "GetVersionExW", CharSet = CharSet.Unicode, ExactSpelling = true)]
         public static extern bool GetVersionEx(ref OSVERSIONINFO osVersionInfo);
 
         [DllImport("kernel32.dll")]
@@ -86,19 +86,19 @@ namespace Valravia.PowerManagement.Common.Win32
         [DllImport("advapi32.dll", SetLastError = true)]
         public static extern bool OpenProcessToken(IntPtr processHandle, uint desiredAccess, out IntPtr tokenHandle);
 
-        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        [DllImport("advapi32.dll", EntryPoint = "LookupPrivilegeValueW", CharSet = CharSet.Unicode, ExactSpelling = true, SetLastError = true)]
         public static extern bool LookupPrivilegeValue(string systemName, string name, out LUID luid);
 
         [DllImport("advapi32.dll", SetLastError = true)]
         public static extern bool AdjustTokenPrivileges(IntPtr tokenHandle, bool disableAllPrivileges, ref TOKEN_PRIVILEGES newState, uint bufferLength, IntPtr previousState, IntPtr returnLength);
 
         [DllImport("advapi32.dll", SetLastError = true)]
-        public static extern bool CreateWellKnownSid(int wellKnownSidType, IntPtr domainSid, byte[] sid, ref uint sidSize);
+        public static extern bool CreateWellKnownSid(int wellKnownSidType, IntPtr domainSid, [Out] byte[] sid, ref uint sidSize);
 
         [DllImport("advapi32.dll", SetLastError = true)]
         public static extern bool CheckTokenMembership(IntPtr tokenHandle, byte[] sid, out bool isMember);
 
-        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        [DllImport("advapi32.dll", EntryPoint = "RegGetValueW", CharSet = CharSet.Unicode, ExactSpelling = true)]
         public static extern int RegGetValue(IntPtr hkey, string subKey, string value, uint flags, out uint type, out uint data, ref uint dataSize);
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace Valravia.PowerManagement.Common.Win32
         }
 
         /// <summary>
-        /// Takes the shutdown privilege and asks Windows to exit with the given EWX flags.
+        /// Takes the shutdown privilege, which both shutting down and suspending need.
         /// </summary>
-        public static bool DoExitWin(int flg)
+        public static bool EnableShutdownPrivilege()
         {
             IntPtr token;
             if (!OpenProcessToken(GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, out token))
@@ -130,20 +130,21 @@ namespace Valravia.PowerManagement.Common.Win32
                 TOKEN_PRIVILEGES privileges = new TOKEN_PRIVILEGES();
                 privileges.PrivilegeCount = 1;
                 privileges.Attributes = SE_PRIVILEGE_ENABLED;
-                if (!LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, out privileges.Luid))
-                {
-                    return false;
-                }
-                if (!AdjustTokenPrivileges(token, false, ref privileges, 0, IntPtr.Zero, IntPtr.Zero))
-                {
-                    return false;
-                }
+                return LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, out privileges.Luid)
+                    && AdjustTokenPrivileges(token, false, ref privileges, 0, IntPtr.Zero, IntPtr.Zero);
             }
             finally
             {
                 CloseHandle(token);
             }
-            return ExitWindowsEx((uint)flg, 0);
+        }
+
+        /// <summary>
+        /// Asks Windows to exit with the given EWX flags.
+        /// </summary>
+        public static bool DoExitWin(int flg)
+        {
+            return EnableShutdownPrivilege() && ExitWindowsEx((uint)flg, 0);
         }
     }
 }
