@@ -6,9 +6,7 @@
  * requests are recorded, never performed.
  *
  * It exports exactly the functions that the back end's [DllImport]s declare, with Windows'
- * signatures, plus four calls of its own for the tests (stub_*, at the end). The three string
- * calls are exported under their W names, as Windows does, and also under the names the
- * imports give, since .NET adds the W of CharSet.Unicode on Windows only. One shared object
+ * signatures, plus four calls of its own for the tests (stub_*, at the end). One shared object
  * is built and the five DLL names link to it, so it is loaded once and its state is shared
  * (the shutdown privilege enabled through advapi32 is the one user32's ExitWindowsEx checks).
  *
