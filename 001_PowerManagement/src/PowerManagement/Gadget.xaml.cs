@@ -57,6 +57,7 @@ namespace PowerManagement
             pul_Line.OneSecTickTimer.Tick += OneSecTickTimer_Tick;
             
             IsVisibleChanged += Gadget_IsVisibleChanged ;
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged += delegate { AutoChangeLocation(); };
             RefreshUI();
 
 

@@ -99,8 +99,8 @@ namespace PowerManagement
                     throw new Exception(exception);
             }
 
-            m_ControlDic.Add(btn_Effect.Name, powerOffCtrl);
-            m_ControlDic.Add(btn_PowerOffOnSetting.Name, powerEffectCtrl);
+            m_ControlDic.Add(btn_Effect.Name, powerEffectCtrl);
+            m_ControlDic.Add(btn_PowerOffOnSetting.Name, powerOffCtrl);
             m_ControlDic.Add(btn_EnergyMode.Name, m_PowerPlanCtrl);
             // The settings button inside the plan page is keyed by its own Name. Dictionary.Add
             // throws if it shares a Name with any toolbar toggle.

@@ -10,7 +10,7 @@ namespace PowerManagement.Controls
     /// </summary>
     public partial class MessageBox : Window
     {
-        public MessageBox(string descrition, string title, bool isSingelButtonType, int countDown)
+        public MessageBox(string descrition, string title, bool isSingelButtonType, int countDown = 0)
         {
             InitializeComponent();
             this.tb_Description.Text = descrition;

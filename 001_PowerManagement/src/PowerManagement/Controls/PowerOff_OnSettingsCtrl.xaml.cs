@@ -98,6 +98,10 @@ namespace PowerManagement.Controls
             this.tud_ChangeTimeControl.Hour = TF.dateTime.Hour;
             this.tud_ChangeTimeControl.Min = TF.dateTime.Minute;
             this.dpDate.Value = TF.dateTime.Date;
+            for (int i = 0; i < weekDays.Count; i++)
+            {
+                weekDays[i].IsChecked = TF.weekday[i];
+            }
             // The call comes after SelectUILayout so the enabled state is worked out once the
             // layout is settled.
             cb_ShutdownByTime_Click(null, null);

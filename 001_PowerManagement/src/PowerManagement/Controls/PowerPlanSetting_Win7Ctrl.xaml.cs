@@ -58,8 +58,9 @@ namespace PowerManagement.Controls
 
         private void ChangeMonitorBrightness(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // A value equal to the selected plan's brightness is not sent to the display.
-            if (m_PlanBritness != (int)(e.NewValue))
+            // A value equal to the selected plan's brightness is not sent to the display, nor one
+            // the page sets when it shows a plan: only a slider held by the mouse previews.
+            if (m_PlanBritness != (int)(e.NewValue) && (sender as Slider).IsMouseCaptureWithin)
             {
                 App.wrapper.AdjustMonitorBrightness((int)(e.NewValue));
             }

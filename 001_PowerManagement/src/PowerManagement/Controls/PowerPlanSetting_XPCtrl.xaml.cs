@@ -54,8 +54,7 @@ namespace PowerManagement.Controls
             });
 
 
-            // The throttle selection is made only here; the visibility handler reloads the sliders
-            // and checkbox but not this combo box.
+            // The visibility handler selects the shown plan's throttle again.
             cbb_CPUThrottle.ItemsSource = m_CPUThrottles;
 
             // 处理器节电状态
@@ -91,9 +90,10 @@ namespace PowerManagement.Controls
                 sc_StandBy.SetValue(m_SettingsForWinXP.standByTime.TotalMinutes);
 
                 cb_IsNeedPasswordWhenRecoverFromStandBy.IsChecked = m_SettingsForWinXP.requirePassword;
+                cbb_CPUThrottle.SelectedItem = m_CPUThrottles.Find(item => item.Throttle == m_SettingsForWinXP.processorState) ?? m_CPUThrottles[2];
 
                 // Only the "Custom" mode can be edited; in every other mode the page is view-only.
-                if (PowerManagement.PowerManagementWindow.ActiveMode != "Custom")
+                if (PowerManagement.PowerManagementWindow.SelectedMode != "Custom")
                 {
                     // 当不是定制模式时，不能变动设置，只能观察
                     grd_Setting.IsEnabled = false;

@@ -32,7 +32,7 @@ namespace PowerManagement.Controls
             }
         }
 
-        public string ModeName;
+        public string ModeName { get; set; }
         public int Index { get; set; }
         public int Hours;
 
