@@ -106,14 +106,14 @@ namespace Valravia.PowerManagement.PowerSchemeForWin7
             {
                 return false;
             }
-            return WriteValue(PowrProf.SUB_VIDEO, PowrProf.VIDEO_POWERDOWN_TIMEOUT, (uint)planSettings.displayOffTime.TotalSeconds)
-                && WriteValue(PowrProf.SUB_DISK, PowrProf.DISK_POWERDOWN_TIMEOUT, (uint)planSettings.diskOffTime.TotalSeconds)
-                && WriteValue(PowrProf.SUB_SLEEP, PowrProf.STANDBY_TIMEOUT, (uint)planSettings.standByTime.TotalSeconds)
-                && WriteValue(PowrProf.SUB_SLEEP, PowrProf.HIBERNATE_TIMEOUT, (uint)planSettings.hibernateTime.TotalSeconds)
-                && WriteValue(PowrProf.SUB_VIDEO, PowrProf.VIDEO_NORMAL_LEVEL, (uint)planSettings.normalBrightness)
-                && WriteValue(PowrProf.SUB_PROCESSOR, PowrProf.PROCESSOR_THROTTLE_MAXIMUM, (uint)planSettings.maxProcessorState)
-                && WriteValue(PowrProf.SUB_PROCESSOR, PowrProf.PROCESSOR_THROTTLE_MINIMUM, (uint)planSettings.minProcessorState)
-                && WriteValue(PowrProf.NO_SUBGROUP_GUID, PowrProf.CONSOLELOCK, planSettings.requirePassword ? 1u : 0u);
+            return PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_VIDEO, PowrProf.VIDEO_POWERDOWN_TIMEOUT, (uint)planSettings.displayOffTime.TotalSeconds)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_DISK, PowrProf.DISK_POWERDOWN_TIMEOUT, (uint)planSettings.diskOffTime.TotalSeconds)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_SLEEP, PowrProf.STANDBY_TIMEOUT, (uint)planSettings.standByTime.TotalSeconds)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_SLEEP, PowrProf.HIBERNATE_TIMEOUT, (uint)planSettings.hibernateTime.TotalSeconds)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_VIDEO, PowrProf.VIDEO_NORMAL_LEVEL, (uint)planSettings.normalBrightness)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_PROCESSOR, PowrProf.PROCESSOR_THROTTLE_MAXIMUM, (uint)planSettings.maxProcessorState)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.SUB_PROCESSOR, PowrProf.PROCESSOR_THROTTLE_MINIMUM, (uint)planSettings.minProcessorState)
+                && PwrMgmtFunc.WriteValue(schemeId, PowrProf.NO_SUBGROUP_GUID, PowrProf.CONSOLELOCK, planSettings.requirePassword ? 1u : 0u);
         }
 
         public override bool Apply()
@@ -140,12 +140,6 @@ namespace Valravia.PowerManagement.PowerSchemeForWin7
             }
             planSettings.requirePassword = value != 0;
             return true;
-        }
-
-        private bool WriteValue(Guid subgroup, Guid setting, uint value)
-        {
-            return PowrProf.PowerWriteACValueIndex(IntPtr.Zero, ref schemeId, ref subgroup, ref setting, value) == PowrProf.ERROR_SUCCESS
-                && PowrProf.PowerWriteDCValueIndex(IntPtr.Zero, ref schemeId, ref subgroup, ref setting, value) == PowrProf.ERROR_SUCCESS;
         }
     }
 }

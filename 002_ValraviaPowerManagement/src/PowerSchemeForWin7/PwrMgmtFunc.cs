@@ -15,10 +15,16 @@ namespace Valravia.PowerManagement.PowerSchemeForWin7
         /// </summary>
         public static bool SetPowerButtonAction(Guid schemeId, POWER_BUTTON_ACTION action)
         {
-            Guid subgroup = PowrProf.SUB_BUTTONS;
-            Guid setting = PowrProf.PBUTTONACTION;
-            return PowrProf.PowerWriteACValueIndex(IntPtr.Zero, ref schemeId, ref subgroup, ref setting, (uint)action) == PowrProf.ERROR_SUCCESS
-                && PowrProf.PowerWriteDCValueIndex(IntPtr.Zero, ref schemeId, ref subgroup, ref setting, (uint)action) == PowrProf.ERROR_SUCCESS;
+            return WriteValue(schemeId, PowrProf.SUB_BUTTONS, PowrProf.PBUTTONACTION, (uint)action);
+        }
+
+        /// <summary>
+        /// Writes one setting of a scheme, on mains and on battery alike.
+        /// </summary>
+        internal static bool WriteValue(Guid schemeId, Guid subgroup, Guid setting, uint value)
+        {
+            return PowrProf.PowerWriteACValueIndex(IntPtr.Zero, ref schemeId, ref subgroup, ref setting, value) == PowrProf.ERROR_SUCCESS
+                && PowrProf.PowerWriteDCValueIndex(IntPtr.Zero, ref schemeId, ref subgroup, ref setting, value) == PowrProf.ERROR_SUCCESS;
         }
 
         public static bool SetCurrentScheme(Guid schemeId)
