@@ -22,7 +22,6 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
-#include <sys/random.h>
 #include <time.h>
 #include <unistd.h>
 
@@ -44,11 +43,7 @@ typedef struct { UINT cbSize; DWORD dwTime; } LASTINPUTINFO;
 typedef struct {
     DWORD dwOSVersionInfoSize, dwMajorVersion, dwMinorVersion, dwBuildNumber, dwPlatformId;
     WCHAR szCSDVersion[128];
-    /* OSVERSIONINFOEXW goes on from here */
-    uint16_t wServicePackMajor, wServicePackMinor, wSuiteMask;
-    uint8_t wProductType, wReserved;
-} OSVERSIONINFOEXW;
-#define OSVERSIONINFOW_SIZE 276
+} OSVERSIONINFOW;
 #pragma pack(push, 1)
 typedef struct { HANDLE hPhysicalMonitor; WCHAR szPhysicalMonitorDescription[128]; } PHYSICAL_MONITOR;
 #pragma pack(pop)
@@ -104,7 +99,7 @@ typedef struct {
 
 _Static_assert(sizeof(GUID) == 16 && sizeof(LUID) == 8 && sizeof(FILETIME) == 8, "layout");
 _Static_assert(sizeof(TOKEN_PRIVILEGES) == 16 && sizeof(LASTINPUTINFO) == 8, "layout");
-_Static_assert(sizeof(OSVERSIONINFOEXW) == 284, "layout");
+_Static_assert(sizeof(OSVERSIONINFOW) == 276, "layout");
 _Static_assert(sizeof(PHYSICAL_MONITOR) == sizeof(void *) + 256, "layout");
 _Static_assert(sizeof(POWER_ACTION_POLICY) == 12 && sizeof(SYSTEM_POWER_LEVEL) == 24, "layout");
 _Static_assert(sizeof(GLOBAL_USER_POWER_POLICY) == 176 && sizeof(GLOBAL_POWER_POLICY) == 192, "layout");
@@ -195,6 +190,13 @@ static DWORD bright_cur = 80;
 #define MAX_TOKENS 64
 static DWORD token_access[MAX_TOKENS];   /* 0: slot free */
 static int shutdown_enabled;             /* held by the process token, disabled at start */
+
+/* Gives the token's access rights, or 0 when the handle is no open token. */
+static DWORD token(HANDLE handle)
+{
+    uintptr_t h = (uintptr_t)handle, i = (h - 0x1000) / 4;
+    return h >= 0x1000 && h % 4 == 0 && i < MAX_TOKENS ? token_access[i] : 0;
+}
 
 static uint64_t last_input_ms;
 static uint32_t exit_count, exit_last_flags;
@@ -319,19 +321,14 @@ API DWORD PowerSetActiveScheme(HANDLE root, const GUID *scheme)
     return r;
 }
 
-/* Copies the source's name and values. A non-NULL *dest gives the new scheme's GUID;
-   a NULL one gets a new GUID, allocated here for the caller to free. */
+/* Copies the source's name and values under the GUID *dest names. A new GUID chosen here
+   (a NULL *dest) is not offered: the back end always names its own. */
 API DWORD PowerDuplicateScheme(HANDLE root, const GUID *source, GUID **dest)
 {
     (void)root;
     if (!source || !dest) return ERROR_INVALID_PARAMETER;
-    GUID g;
-    if (*dest) g = **dest;
-    else {
-        if (getrandom(&g, sizeof g, 0) != sizeof g) return ERROR_NOT_ENOUGH_MEMORY;
-        g.Data3 = (uint16_t)((g.Data3 & 0x0fff) | 0x4000);
-        g.Data4[0] = (uint8_t)((g.Data4[0] & 0x3f) | 0x80);
-    }
+    if (!*dest) return ERROR_CALL_NOT_IMPLEMENTED;
+    GUID g = **dest;
     DWORD r = ERROR_SUCCESS;
     LOCK();
     long src = find7(source);
@@ -356,10 +353,6 @@ API DWORD PowerDuplicateScheme(HANDLE root, const GUID *source, GUID **dest)
         }
     }
     UNLOCK();
-    if (r == ERROR_SUCCESS && !*dest) {
-        if (!(*dest = malloc(sizeof g))) return ERROR_NOT_ENOUGH_MEMORY;
-        **dest = g;
-    }
     return r;
 }
 
@@ -694,11 +687,12 @@ static void version(DWORD *major, DWORD *minor)
     if (!env || sscanf(env, "%u.%u", major, minor) != 2 || !*major) { *major = 6; *minor = 1; }
 }
 
-API BOOL GetVersionExW(OSVERSIONINFOEXW *info)
+/* Fills an OSVERSIONINFOW, the record the back end passes. */
+API BOOL GetVersionExW(OSVERSIONINFOW *info)
 {
     if (!info) return FAIL(ERROR_INVALID_PARAMETER, 0);
     DWORD size = info->dwOSVersionInfoSize;
-    if (size != OSVERSIONINFOW_SIZE && size != sizeof *info) return FAIL(ERROR_INSUFFICIENT_BUFFER, 0);
+    if (size != sizeof *info) return FAIL(ERROR_INSUFFICIENT_BUFFER, 0);
     DWORD major, minor, build = 0, sp = 0;
     version(&major, &minor);
     if (major == 5 && minor == 1) { build = 2600; sp = 3; }
@@ -713,11 +707,6 @@ API BOOL GetVersionExW(OSVERSIONINFOEXW *info)
         char csd[16];
         snprintf(csd, sizeof csd, "Service Pack %u", sp);
         wset(info->szCSDVersion, 128, csd);
-    }
-    if (size == sizeof *info) {
-        info->wServicePackMajor = (uint16_t)sp;
-        info->wSuiteMask = 0x100;                    /* VER_SUITE_SINGLEUSERTS */
-        info->wProductType = 1;                      /* VER_NT_WORKSTATION */
     }
     errno = 0;
     return 1;
@@ -755,23 +744,15 @@ API HANDLE GetCurrentProcess(void) { return PSEUDO_PROCESS; }
 API BOOL CloseHandle(HANDLE handle)
 {
     if (handle == PSEUDO_PROCESS) return 1;
-    uintptr_t h = (uintptr_t)handle, i = (h - 0x1000) / 4;
     int ok;
     LOCK();
-    ok = h >= 0x1000 && h % 4 == 0 && i < MAX_TOKENS && token_access[i];
-    if (ok) token_access[i] = 0;
+    ok = token(handle) != 0;
+    if (ok) token_access[((uintptr_t)handle - 0x1000) / 4] = 0;
     UNLOCK();
     return ok ? 1 : FAIL(ERROR_INVALID_HANDLE, 0);
 }
 
 /* ---- advapi32.dll ---------------------------------------------------------------------- */
-
-/* Gives the token's access rights, or 0 when the handle is no open token. */
-static DWORD token(HANDLE handle)
-{
-    uintptr_t h = (uintptr_t)handle, i = (h - 0x1000) / 4;
-    return h >= 0x1000 && h % 4 == 0 && i < MAX_TOKENS ? token_access[i] : 0;
-}
 
 API BOOL OpenProcessToken(HANDLE process, DWORD access, HANDLE *handle)
 {
