@@ -42,7 +42,7 @@ namespace Valravia.PowerManagement.Common
         /// </summary>
         public static int GetProcessorUsage()
         {
-            FILETIME idle, kernel, user;
+            Win32.FILETIME idle, kernel, user;
             if (!SystemProf.GetSystemTimes(out idle, out kernel, out user))
             {
                 return 0;
