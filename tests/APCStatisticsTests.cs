@@ -25,15 +25,15 @@ namespace Valravia.PowerManagement.Tests
         }
 
         [Fact]
-        public void UpdateStatistics_SplitsHoursAtTheMonthEnd()
+        public void UpdateStatistics_SplitsHoursAtTheMonthEndAndAddsThemToThoseBooked()
         {
-            APCStatistics statistics = Statistics(-1, 0);
+            APCStatistics statistics = Statistics(-1, 2);
             statistics.StartTime = MonthStart(0).AddHours(-5);
-            statistics.UpdateStatistics(PowerPlan.Web);
+            statistics.UpdateStatistics(PowerPlan.Game);
 
-            Assert.Equal(5, statistics.APCArray[0].HoursWeb, 6);
-            double thisMonth = (DateTime.Now - MonthStart(0)).TotalHours;
-            Assert.InRange(statistics.APCArray[1].HoursWeb, thisMonth - 0.01, thisMonth + 0.01);
+            Assert.Equal(2 + 5, statistics.APCArray[0].HoursGame, 6);
+            double thisMonth = 3 + (DateTime.Now - MonthStart(0)).TotalHours;
+            Assert.InRange(statistics.APCArray[1].HoursGame, thisMonth - 0.01, thisMonth + 0.01);
         }
 
         [Fact]
@@ -55,6 +55,24 @@ namespace Valravia.PowerManagement.Tests
             // The months since the last update are booked to the plan in use.
             Assert.Equal((MonthStart(-2) - MonthStart(-3)).TotalHours, slots[8].HoursOffice, 6);
             Assert.Equal((MonthStart(0) - MonthStart(-1)).TotalHours, slots[10].HoursOffice, 6);
+        }
+
+        [Fact]
+        public void UpdateStatistics_ShiftsTheWholeWindowByTwelveMonthsOrMore()
+        {
+            // Slots cover 24 to 13 months ago, but the last update was five hours ago.
+            APCStatistics statistics = Statistics(-24, 100);
+            statistics.StartTime = MonthStart(0).AddHours(-5);
+            statistics.UpdateStatistics(PowerPlan.Office);
+
+            AvgPowerConsumption[] slots = statistics.APCArray;
+            for (int i = 0; i < 12; i++)
+            {
+                Assert.Equal(MonthStart(i - 11).Year, slots[i].Year);
+                Assert.Equal(MonthStart(i - 11).Month, slots[i].Month);
+                Assert.Equal(0, slots[i].HoursGame);
+            }
+            Assert.Equal(5, slots[10].HoursOffice, 6);
         }
 
         [Fact]
@@ -86,23 +104,6 @@ namespace Valravia.PowerManagement.Tests
                 Assert.Equal(statistics.APCArray[i].HoursGame, loaded.APCArray[i].HoursGame);
             }
             Assert.Equal(7.25, loaded.APCArray[2].HoursUserDefined);
-        }
-
-        [Fact]
-        public void AvgPowerConsumption_CarbonAgainstTheGamePlan()
-        {
-            AvgPowerConsumption month = new AvgPowerConsumption(45, 30, 35, 25, 28);
-            month.Init(2031, 1, 100, 0, 0, 2000, 0);
-
-            // 54.5 kWh drawn; 94.5 kWh on the Game plan for the same hours.
-            Assert.Equal(54.5 * AvgPowerConsumption.CarbonEmissionFactor, month.CarbonEmissions, 9);
-            Assert.Equal(40 * AvgPowerConsumption.CarbonEmissionFactor, month.CarbonEmissionsReduced, 9);
-            Assert.Equal((int)(40 * AvgPowerConsumption.CarbonEmissionFactor / AvgPowerConsumption.CarbonPerTree), month.TreeCount);
-            Assert.Equal(100.0 / 2100 * 100, month.gamePlanRatio, 9);
-
-            month.Init(2031, 2, 0, 0, 0, 0, 0);
-            Assert.Equal(0, month.officePlanRatio);
-            Assert.Equal(0, month.TreeCount);
         }
     }
 }

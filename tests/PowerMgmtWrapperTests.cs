@@ -40,6 +40,33 @@ namespace Valravia.PowerManagement.Tests
         }
 
         [Fact]
+        public void InitializeAgain_AppliesTheSavedPlanAndPowerButtonAndTheSchedulerHibernates()
+        {
+            PowerMgmtWrapper first = Start();
+            Assert.True(first.ApplyPowerPlan(PowerPlan.Web));
+            Assert.True(first.ApplyPowerButtonAction(true));
+            // Windows changed meanwhile: another scheme is active and the buttons shut down.
+            PwrMgmtFunc.SetCurrentScheme(PowrProf.SCHEME_BALANCED);
+            foreach (PowerScheme scheme in ShippedSchemes())
+            {
+                PwrMgmtFunc.SetPowerButtonAction(scheme.SchemeId, POWER_BUTTON_ACTION.PowerButtonActionShutdown);
+            }
+
+            PowerMgmtWrapper wrapper = StartAgain();
+
+            Assert.Equal(PowerPlan.Web, wrapper.CurrentPowerPlan);
+            Assert.Equal(SchemeId(PowerPlan.Web), ActiveScheme());
+            Assert.True(wrapper.PowerButtonAction);
+            Assert.Equal((uint)POWER_BUTTON_ACTION.PowerButtonActionHibernate, ReadValue(SchemeId(PowerPlan.Web), PowrProf.SUB_BUTTONS, PowrProf.PBUTTONACTION));
+            int hibernate;
+            uint suspends = stub_suspend_requests(out hibernate);
+            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(2) };
+            Assert.True(wrapper.ApplyTaskPlan(true, once, false, TimeSpan.Zero));
+            Assert.True(Eventually(() => stub_suspend_requests(out hibernate) > suspends));
+            Assert.Equal(1, hibernate);
+        }
+
+        [Fact]
         public void ApplyPowerPlan_ActivatesTheSchemeKeepsThePlanAndBooksTheOldPlansHours()
         {
             PowerMgmtWrapper wrapper = Start();
@@ -51,6 +78,7 @@ namespace Valravia.PowerManagement.Tests
             Assert.True(wrapper.AvgPowerConsumptionList[0].HoursGame > 0);
             Assert.Equal(0, wrapper.AvgPowerConsumptionList[0].HoursWeb);
             PowerMgmt nextStart = new PowerMgmt();
+            StopMonitor(nextStart);
             Assert.True(nextStart.LoadConfigFile());
             Assert.Equal(PowerPlan.Web, nextStart.CurrentPlan);
         }
@@ -78,6 +106,7 @@ namespace Valravia.PowerManagement.Tests
         public void PlanSettingsOnWindows7_ReachWindowsAndTheFile()
         {
             PowerMgmtWrapper wrapper = Start();
+            Assert.True(wrapper.ApplyPowerPlan(PowerPlan.UserDefine));
             PowerPlanSettings settings = new PowerPlanSettings();
             Assert.True(wrapper.GetPowerPlanSettings(PowerPlan.UserDefine, ref settings));
             Assert.Equal(75, settings.normalBrightness);
@@ -100,6 +129,9 @@ namespace Valravia.PowerManagement.Tests
             Assert.Equal(7 * 60u, ReadValue(userDefined, PowrProf.SUB_VIDEO, PowrProf.VIDEO_POWERDOWN_TIMEOUT));
             Assert.Equal(55u, ReadValue(userDefined, PowrProf.SUB_VIDEO, PowrProf.VIDEO_NORMAL_LEVEL));
             Assert.Equal(0u, ReadValue(userDefined, PowrProf.NO_SUBGROUP_GUID, PowrProf.CONSOLELOCK));
+            // The plan in use is made active again, so Windows puts the new values into effect.
+            Assert.Equal(userDefined, ActiveScheme());
+            Assert.Equal(0, stub_active_scheme_pending());
             PowerPlanSettings saved = ((PowerScheme)UserSchemes()[4]).PlanSettings;
             Assert.Equal(TimeSpan.FromMinutes(13), saved.hibernateTime);
             Assert.Equal(20, saved.idleBrightness);
@@ -201,10 +233,13 @@ namespace Valravia.PowerManagement.Tests
         public void ApplyTaskPlan_RaisesTheReminderAheadOfTheShutdown()
         {
             PowerMgmtWrapper wrapper = Start();
-            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(61.5) };
+            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(64) };
 
             Assert.True(wrapper.ApplyTaskPlan(true, once, true, TimeSpan.FromMinutes(1)));
 
+            // Due four seconds from now, a minute before the shutdown.
+            System.Threading.Thread.Sleep(1500);
+            Assert.False(wrapper.DoReminder);
             Assert.True(Eventually(() => wrapper.DoReminder));
             TaskScheduler saved = new TaskScheduler();
             Assert.True(saved.LoadSchedulerFile());
@@ -216,14 +251,20 @@ namespace Valravia.PowerManagement.Tests
         {
             PowerMgmtWrapper wrapper = Start();
             int first = wrapper.ProcessUsage;
-            Stopwatch busy = Stopwatch.StartNew();
-            while (busy.ElapsedMilliseconds < 300)
+            System.Threading.Thread.Sleep(300);
+            int idle = wrapper.ProcessUsage;
+            System.Threading.Tasks.Parallel.For(0, Environment.ProcessorCount, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount }, core =>
             {
-            }
+                Stopwatch busy = Stopwatch.StartNew();
+                while (busy.ElapsedMilliseconds < 300)
+                {
+                }
+            });
             int usage = wrapper.ProcessUsage;
 
             Assert.InRange(first, 0, 100);
-            Assert.InRange(usage, 1, 100);
+            Assert.InRange(usage, 50, 100);
+            Assert.True(usage > idle, usage + " busy, " + idle + " idle");
         }
 
         [Fact]
@@ -248,7 +289,9 @@ namespace Valravia.PowerManagement.Tests
         {
             Start();
 
-            new PowerMgmtWrapper().RestoreDefaultPlan(true);
+            PowerMgmtWrapper uninstaller = new PowerMgmtWrapper();
+            StopMonitor(PowerMgmtOf(uninstaller));
+            uninstaller.RestoreDefaultPlan(true);
 
             Assert.Equal(PowrProf.SCHEME_BALANCED, ActiveScheme());
             Assert.All(ShippedSchemes(), scheme => Assert.False(scheme.Exists()));
@@ -261,6 +304,7 @@ namespace Valravia.PowerManagement.Tests
         {
             Start();
             PowerMgmt powerMgmt = new PowerMgmt();
+            StopMonitor(powerMgmt);
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(powerMgmt.userDefinedSchemeFileName);
             xmlDoc.DocumentElement.ChildNodes[2].Attributes["Type"].Value = type;

@@ -1,15 +1,18 @@
 using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace Valravia.PowerManagement.Tests
 {
     [Collection(WindowsCollection.Name)]
-    public class TaskSchedulerTests
+    public class TaskSchedulerTests : IDisposable
     {
+        private readonly List<TaskScheduler> schedulers = new List<TaskScheduler>();
+
         // A Friday.
         private static readonly DateTime Now = new DateTime(2031, 3, 14, 12, 0, 0);
 
-        private static TaskScheduler Scheduler(bool active, DateFrequency dateFrequency, DateTime dateTime, params DayOfWeek[] days)
+        private TaskScheduler Scheduler(bool active, DateFrequency dateFrequency, DateTime dateTime, params DayOfWeek[] days)
         {
             TimeFrequency frequency = new TimeFrequency { dateFrequency = dateFrequency, dateTime = dateTime };
             foreach (DayOfWeek day in days)
@@ -18,7 +21,17 @@ namespace Valravia.PowerManagement.Tests
             }
             TaskScheduler scheduler = new TaskScheduler();
             scheduler.SetTaskScheduler(active, frequency, false, TimeSpan.Zero);
+            schedulers.Add(scheduler);
             return scheduler;
+        }
+
+        /// <summary>Stops the schedulers' one-second timers, which would otherwise act in later tests.</summary>
+        public void Dispose()
+        {
+            foreach (TaskScheduler scheduler in schedulers)
+            {
+                scheduler.SetTaskScheduler(false, scheduler.Frequency, false, TimeSpan.Zero);
+            }
         }
 
         [Fact]

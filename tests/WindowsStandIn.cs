@@ -23,6 +23,9 @@ namespace Valravia.PowerManagement.Tests
         [DllImport("powrprof.dll")]
         protected static extern uint stub_suspend_requests(out int lastHibernate);
 
+        [DllImport("powrprof.dll")]
+        protected static extern int stub_active_scheme_pending();
+
         [DllImport("user32.dll")]
         protected static extern void stub_user_input(uint secondsAgo);
 
@@ -46,7 +49,12 @@ namespace Valravia.PowerManagement.Tests
             }
             Directory.CreateDirectory(Path.GetDirectoryName(files.userDefinedSchemeFileName));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Resource", predefinedFile), files.userDefinedSchemeFileName);
+            return StartAgain();
+        }
 
+        /// <summary>Starts the back end again, from the user files that an earlier start left.</summary>
+        protected PowerMgmtWrapper StartAgain()
+        {
             PowerMgmtWrapper wrapper = new PowerMgmtWrapper();
             started.Add(wrapper);
             if (!wrapper.Initialize())
@@ -142,7 +150,7 @@ namespace Valravia.PowerManagement.Tests
         /// Each PowerMgmt on Windows 7 dims the screen from its own timer; only the test's own
         /// may run, or one started earlier would answer for another plan.
         /// </summary>
-        private static void StopMonitor(PowerMgmt powerMgmt)
+        protected static void StopMonitor(PowerMgmt powerMgmt)
         {
             object monitor = typeof(PowerMgmt).GetField("brightnessMonitor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(powerMgmt);
             ((IDisposable)monitor)?.Dispose();

@@ -153,8 +153,10 @@ namespace Valravia.PowerManagement
 
                 // The freed tail slots take the months after the last kept slot. They run in
                 // ascending order, so each one reads its predecessor's month after that month has
-                // already been set.
-                for (int i = apcArray.Length - n; i < apcArray.Length; i++)
+                // already been set. When no slot is kept, slot 0 takes the new first month.
+                if (n >= apcArray.Length)
+                    apcArray[0].Init(ArrayFirstDateTime.Year, ArrayFirstDateTime.Month, 0, 0, 0, 0, 0);
+                for (int i = Math.Max(apcArray.Length - n, 1); i < apcArray.Length; i++)
                 {
                     int Year = apcArray[i - 1].Year;
                     int Month = apcArray[i - 1].Month + 1;

@@ -835,6 +835,12 @@ namespace Valravia.PowerManagement
                         {
                             return false;
                         }
+                        // Windows puts new settings of the active scheme into effect only when the
+                        // scheme is made active again.
+                        if (plan.Equals(currentPlan) && !scheme.Apply())
+                        {
+                            return false;
+                        }
                         //save xml 
                         if (!SavePowerScheme(this.userDefinedSchemeFileName, scheme))
                         {

@@ -14,10 +14,6 @@ namespace Valravia.PowerManagement.PowerSchemeForWinXP.Win32
 
         [DllImport("powrprof.dll")]
         [return: MarshalAs(UnmanagedType.U1)]
-        public static extern bool GetActivePwrScheme(out uint id);
-
-        [DllImport("powrprof.dll")]
-        [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool SetActivePwrScheme(uint id, IntPtr globalPowerPolicy, IntPtr powerPolicy);
 
         [DllImport("powrprof.dll")]

@@ -6,7 +6,7 @@
  * requests are recorded, never performed.
  *
  * It exports exactly the functions that the back end's [DllImport]s declare, with Windows'
- * signatures, plus four calls of its own for the tests (stub_*, at the end). One shared object
+ * signatures, plus five calls of its own for the tests (stub_*, at the end). One shared object
  * is built and the five DLL names link to it, so it is loaded once and its state is shared
  * (the shutdown privilege enabled through advapi32 is the one user32's ExitWindowsEx checks).
  *
@@ -164,6 +164,7 @@ struct scheme7 { GUID guid; uint8_t *name; DWORD name_size; struct setting7 *v; 
 static struct scheme7 *schemes7;
 static size_t nschemes7;
 static GUID active7;
+static int active7_pending;   /* the active scheme has values written since it was made active */
 static const GUID BALANCED = { 0x381b4222, 0xf694, 0x41f0, { 0x96, 0x85, 0xff, 0x5b, 0xb2, 0x60, 0xdf, 0x2e } };
 
 /* XP schemes by index; the processor policy is kept apart from the scheme, as XP does. */
@@ -316,7 +317,7 @@ API DWORD PowerSetActiveScheme(HANDLE root, const GUID *scheme)
     if (!scheme) return ERROR_INVALID_PARAMETER;
     DWORD r = ERROR_FILE_NOT_FOUND;
     LOCK();
-    if (find7(scheme) >= 0) { active7 = *scheme; r = ERROR_SUCCESS; }
+    if (find7(scheme) >= 0) { active7 = *scheme; active7_pending = 0; r = ERROR_SUCCESS; }
     UNLOCK();
     return r;
 }
@@ -445,6 +446,7 @@ static DWORD write_value(const GUID *scheme, const GUID *sub, const GUID *settin
     else if (!v) r = ERROR_NOT_ENOUGH_MEMORY;
     else if (dc) { v->dc = value; v->has_dc = 1; }
     else { v->ac = value; v->has_ac = 1; }
+    if (v && !memcmp(scheme, &active7, sizeof active7)) active7_pending = 1;
     UNLOCK();
     return r;
 }
@@ -497,13 +499,6 @@ API BOOLEAN GetCurrentPowerPolicies(GLOBAL_POWER_POLICY *global, POWER_POLICY *p
     if (s && policy) *policy = s->policy;
     UNLOCK();
     return s ? 1 : FAIL(ERROR_FILE_NOT_FOUND, 0);
-}
-
-API BOOLEAN GetActivePwrScheme(UINT *id)
-{
-    if (!id) return FAIL(ERROR_INVALID_PARAMETER, 0);
-    LOCK(); *id = activexp; UNLOCK();
-    return 1;
 }
 
 /* Non-NULL policies replace the global policy and the scheme's policy before it is made active. */
@@ -886,6 +881,14 @@ API uint32_t stub_suspend_requests(int32_t *last_hibernate)
     if (last_hibernate) *last_hibernate = suspend_last_hibernate;
     UNLOCK();
     return n;
+}
+
+/* 1 when values written to the active scheme are not in effect yet: Windows puts them into
+   effect when the scheme is made active again. */
+API int32_t stub_active_scheme_pending(void)
+{
+    LOCK(); int32_t pending = active7_pending; UNLOCK();
+    return pending;
 }
 
 /* The user's last input was this many seconds ago. */
