@@ -233,11 +233,11 @@ namespace Valravia.PowerManagement.Tests
         public void ApplyTaskPlan_RaisesTheReminderAheadOfTheShutdown()
         {
             PowerMgmtWrapper wrapper = Start();
-            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(64) };
+            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(65) };
 
             Assert.True(wrapper.ApplyTaskPlan(true, once, true, TimeSpan.FromMinutes(1)));
 
-            // Due four seconds from now, a minute before the shutdown.
+            // Due five seconds from now, a minute before the shutdown.
             System.Threading.Thread.Sleep(1500);
             Assert.False(wrapper.DoReminder);
             Assert.True(Eventually(() => wrapper.DoReminder));
