@@ -18,6 +18,9 @@ namespace PowerManagement.Styles
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value", typeof(decimal), typeof(NumericUpDown), new PropertyMetadata(MINIMUM, null, CoerceValue));
 
+        public static readonly DependencyProperty DescriptionProperty =
+            DependencyProperty.Register("Description", typeof(string), typeof(NumericUpDown));
+
         static NumericUpDown()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(NumericUpDown), new FrameworkPropertyMetadata(typeof(NumericUpDown)));
@@ -27,6 +30,13 @@ namespace PowerManagement.Styles
         {
             get { return (decimal)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
+        }
+
+        /// <summary>The caption shown before the number.</summary>
+        public string Description
+        {
+            get { return (string)GetValue(DescriptionProperty); }
+            set { SetValue(DescriptionProperty, value); }
         }
 
         public override void OnApplyTemplate()
