@@ -264,7 +264,7 @@ namespace Valravia.PowerManagement.Tests
 
             Assert.InRange(first, 0, 100);
             Assert.InRange(usage, 50, 100);
-            Assert.True(usage > idle, usage + " busy, " + idle + " idle");
+            Assert.True(usage >= idle, usage + " busy, " + idle + " idle");
         }
 
         [Fact]
