@@ -58,12 +58,7 @@ namespace Valravia.PowerManagement.Tests
             Assert.Equal(SchemeId(PowerPlan.Web), ActiveScheme());
             Assert.True(wrapper.PowerButtonAction);
             Assert.Equal((uint)POWER_BUTTON_ACTION.PowerButtonActionHibernate, ReadValue(SchemeId(PowerPlan.Web), PowrProf.SUB_BUTTONS, PowrProf.PBUTTONACTION));
-            int hibernate;
-            uint suspends = stub_suspend_requests(out hibernate);
-            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(2) };
-            Assert.True(wrapper.ApplyTaskPlan(true, once, false, TimeSpan.Zero));
-            Assert.True(Eventually(() => stub_suspend_requests(out hibernate) > suspends));
-            Assert.Equal(1, hibernate);
+            AssertTheScheduleHibernates(wrapper);
         }
 
         [Fact]
@@ -77,8 +72,7 @@ namespace Valravia.PowerManagement.Tests
             Assert.Equal(SchemeId(PowerPlan.Web), ActiveScheme());
             Assert.True(wrapper.AvgPowerConsumptionList[0].HoursGame > 0);
             Assert.Equal(0, wrapper.AvgPowerConsumptionList[0].HoursWeb);
-            PowerMgmt nextStart = new PowerMgmt();
-            StopMonitor(nextStart);
+            PowerMgmt nextStart = NewPowerMgmt();
             Assert.True(nextStart.LoadConfigFile());
             Assert.Equal(PowerPlan.Web, nextStart.CurrentPlan);
         }
@@ -220,10 +214,16 @@ namespace Valravia.PowerManagement.Tests
             Assert.True(Eventually(() => stub_exit_requests(out flags) > shutdowns));
             Assert.Equal(1u, flags);
 
+            Assert.True(wrapper.ApplyPowerButtonAction(true));
+            AssertTheScheduleHibernates(wrapper);
+        }
+
+        /// <summary>Schedules a shutdown two seconds on; the scheduler must hibernate instead.</summary>
+        private static void AssertTheScheduleHibernates(PowerMgmtWrapper wrapper)
+        {
             int hibernate;
             uint suspends = stub_suspend_requests(out hibernate);
-            Assert.True(wrapper.ApplyPowerButtonAction(true));
-            once.dateTime = DateTime.Now.AddSeconds(2);
+            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(2) };
             Assert.True(wrapper.ApplyTaskPlan(true, once, false, TimeSpan.Zero));
             Assert.True(Eventually(() => stub_suspend_requests(out hibernate) > suspends));
             Assert.Equal(1, hibernate);
@@ -303,8 +303,7 @@ namespace Valravia.PowerManagement.Tests
         public void LoadUserDefinedScheme_RefusesAnUnknownOrUndefinedType(string type)
         {
             Start();
-            PowerMgmt powerMgmt = new PowerMgmt();
-            StopMonitor(powerMgmt);
+            PowerMgmt powerMgmt = NewPowerMgmt();
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(powerMgmt.userDefinedSchemeFileName);
             xmlDoc.DocumentElement.ChildNodes[2].Attributes["Type"].Value = type;

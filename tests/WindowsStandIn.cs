@@ -40,8 +40,7 @@ namespace Valravia.PowerManagement.Tests
         /// </summary>
         protected PowerMgmtWrapper Start(string predefinedFile = "PredefinedPowerSchemeForWin7.xml")
         {
-            PowerMgmt files = new PowerMgmt();
-            StopMonitor(files);
+            PowerMgmt files = NewPowerMgmt();
             foreach (string file in new[] { files.userDefinedSchemeFileName, files.configFileName,
                 new TaskScheduler().schedulerFileName, new APCStatistics(0, 0, 0, 0, 0).logFileName })
             {
@@ -67,13 +66,20 @@ namespace Valravia.PowerManagement.Tests
         /// <summary>The user's schemes as the scheme file holds them now.</summary>
         protected static IPowerScheme[] UserSchemes()
         {
-            PowerMgmt powerMgmt = new PowerMgmt();
-            StopMonitor(powerMgmt);
+            PowerMgmt powerMgmt = NewPowerMgmt();
             if (!powerMgmt.LoadUserDefinedScheme())
             {
                 throw new InvalidOperationException("LoadUserDefinedScheme failed");
             }
             return powerMgmt.userDefinedSchemeList;
+        }
+
+        /// <summary>A PowerMgmt for reading or changing the user files, with its dimming timer stopped.</summary>
+        protected static PowerMgmt NewPowerMgmt()
+        {
+            PowerMgmt powerMgmt = new PowerMgmt();
+            StopMonitor(powerMgmt);
+            return powerMgmt;
         }
 
         protected static PowerMgmt PowerMgmtOf(PowerMgmtWrapper wrapper)
