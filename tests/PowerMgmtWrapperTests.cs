@@ -205,7 +205,8 @@ namespace Valravia.PowerManagement.Tests
         public void ApplyTaskPlan_ShutsDownOrHibernatesWhenDue()
         {
             PowerMgmtWrapper wrapper = Start();
-            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(2) };
+            // Two and a half seconds on, so two one-second ticks fall within the last two seconds.
+            TimeFrequency once = new TimeFrequency { dateFrequency = DateFrequency.OneTime, dateTime = DateTime.Now.AddSeconds(2.5) };
             uint flags;
             uint shutdowns = stub_exit_requests(out flags);
 
@@ -213,6 +214,9 @@ namespace Valravia.PowerManagement.Tests
             Assert.Equal(once.dateTime, wrapper.NextShutdownTime);
             Assert.True(Eventually(() => stub_exit_requests(out flags) > shutdowns));
             Assert.Equal(1u, flags);
+            // Only once.
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(shutdowns + 1, stub_exit_requests(out flags));
 
             Assert.True(wrapper.ApplyPowerButtonAction(true));
             AssertTheScheduleHibernates(wrapper);
@@ -241,6 +245,10 @@ namespace Valravia.PowerManagement.Tests
             System.Threading.Thread.Sleep(1500);
             Assert.False(wrapper.DoReminder);
             Assert.True(Eventually(() => wrapper.DoReminder));
+            // Cleared by the reader, it is not raised again for the same shutdown.
+            wrapper.DoReminder = false;
+            System.Threading.Thread.Sleep(1500);
+            Assert.False(wrapper.DoReminder);
             TaskScheduler saved = new TaskScheduler();
             Assert.True(saved.LoadSchedulerFile());
             Assert.True(saved.Active && saved.Reminder);

@@ -20,6 +20,8 @@ namespace Valravia.PowerManagement
         private bool reminder;                              // reminder activation
         private TimeSpan reminderTimeSpan;
         private bool doReminder;
+        private DateTime executedDateTime;                  // the execute time already acted on
+        private DateTime remindedDateTime;                  // the execute time already reminded of
 
         private Timer schedulerMonitor;
         private Timer reminderMonitor;
@@ -114,32 +116,38 @@ namespace Valravia.PowerManagement
         
 
         /// <summary>
-        /// Fires when 0 or 1 whole seconds remain; GetExecuteTimeLeft returns -1 for inactive or
-        /// past times, so those never trigger.
+        /// Fires when 0 or 1 whole seconds remain, once for each execute time, since two ticks
+        /// fall in that window; GetExecuteTimeLeft returns -1 for inactive or past times, so those
+        /// never trigger.
         /// </summary>
         private void OnSchedulerMonitor(Object sender, EventArgs e)
         {
+            DateTime executeDateTime = GetExecuteDateTime(DateTime.Now);
             // get the left seconds to execute task
             int timeLeft = GetExecuteTimeLeft();
 
             // shutdown or hibernate
-            if (timeLeft <= 1 && timeLeft > -1)
+            if (timeLeft <= 1 && timeLeft > -1 && executeDateTime != executedDateTime)
             {
+                executedDateTime = executeDateTime;
                 Execute();
             }
         }
 
         /// <summary>
-        /// Only raises the flag; clearing DoReminder is left to whoever reads it.
+        /// Only raises the flag, once for each execute time; clearing DoReminder is left to
+        /// whoever reads it.
         /// </summary>
         private void OnReminderMonitor(Object sender, EventArgs e)
         {
+            DateTime executeDateTime = GetExecuteDateTime(DateTime.Now);
             // get the left seconds to activate reminder
             int timeLeft = GetReminderTimeLeft();
 
             // reminder
-            if (timeLeft <= 1 && timeLeft > -1)
+            if (timeLeft <= 1 && timeLeft > -1 && executeDateTime != remindedDateTime)
             {
+                remindedDateTime = executeDateTime;
                 // Stays true until a caller sets DoReminder back to false.
                 doReminder = true;
             }
