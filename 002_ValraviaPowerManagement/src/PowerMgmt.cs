@@ -244,6 +244,7 @@ namespace Valravia.PowerManagement
                 PHYSICAL_MONITOR physical_monitor_array = (PHYSICAL_MONITOR)Marshal.PtrToStructure(ptrPhysical_monitor_array, typeof(PHYSICAL_MONITOR));
                 //short_brightness  
                 succeeded = MonitorProf.GetMonitorBrightness(physical_monitor_array.hPhysicalMonitor, ref minBright, ref currentBright, ref maxBright);
+                MonitorProf.DestroyPhysicalMonitors(physical_monitor_count, ptrPhysical_monitor_array);
                 if (!succeeded)
                 {
                     return false;
@@ -967,6 +968,7 @@ namespace Valravia.PowerManagement
                 // A negative value such as the initial -1 becomes a very large uint here. What the
                 // monitor then does depends on the monitor API.
                 bool succeeded3 = MonitorProf.SetMonitorBrightness(pm.hPhysicalMonitor, (uint)brightness);
+                MonitorProf.DestroyPhysicalMonitors(physical_monitor_count, ptrPT);
                 if (!succeeded3)
                 {
                     return false;

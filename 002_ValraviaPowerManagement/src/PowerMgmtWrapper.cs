@@ -385,6 +385,7 @@ namespace Valravia.PowerManagement
                     Thread.Sleep(1000);
 
                     helpID = myProcess.Id;
+                    myProcess.Close();
                 }
                 else
                 {
@@ -399,6 +400,7 @@ namespace Valravia.PowerManagement
                             WindowProf.SetActiveWindow(myProcess.MainWindowHandle);
                             WindowProf.SetForegroundWindow(myProcess.MainWindowHandle);
                         }
+                        myProcess.Close();
                     }
                     catch
                     {
@@ -412,6 +414,7 @@ namespace Valravia.PowerManagement
                         Thread.Sleep(1000);
 
                         helpID = myProcess.Id;
+                        myProcess.Close();
                     }
                 }
             }

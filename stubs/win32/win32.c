@@ -623,6 +623,14 @@ API BOOL GetPhysicalMonitorsFromHMONITOR(HANDLE monitor, DWORD size, PHYSICAL_MO
     return 1;
 }
 
+API BOOL DestroyPhysicalMonitors(DWORD size, PHYSICAL_MONITOR *monitors)
+{
+    if (!monitors || size < 1) return FAIL(ERROR_INVALID_PARAMETER, 0);
+    for (DWORD i = 0; i < size; i++)
+        if (monitors[i].hPhysicalMonitor != THE_PHYSICAL_MONITOR) return FAIL(ERROR_INVALID_HANDLE, 0);
+    return 1;
+}
+
 API BOOL GetMonitorBrightness(HANDLE monitor, DWORD *minimum, DWORD *current, DWORD *maximum)
 {
     if (monitor != THE_PHYSICAL_MONITOR) return FAIL(ERROR_INVALID_HANDLE, 0);

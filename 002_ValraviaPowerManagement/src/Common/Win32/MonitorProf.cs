@@ -26,6 +26,9 @@ namespace Valravia.PowerManagement.Common.Win32
         public static extern bool GetPhysicalMonitorsFromHMONITOR(IntPtr hMonitor, uint physicalMonitorArraySize, IntPtr physicalMonitorArray);
 
         [DllImport("dxva2.dll", SetLastError = true)]
+        public static extern bool DestroyPhysicalMonitors(uint physicalMonitorArraySize, IntPtr physicalMonitorArray);
+
+        [DllImport("dxva2.dll", SetLastError = true)]
         public static extern bool GetMonitorBrightness(IntPtr hMonitor, ref uint minimumBrightness, ref uint currentBrightness, ref uint maximumBrightness);
 
         [DllImport("dxva2.dll", SetLastError = true)]
