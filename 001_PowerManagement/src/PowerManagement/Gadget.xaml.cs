@@ -67,6 +67,7 @@ namespace PowerManagement
             IntPtr sourceHandle = ih.Handle;
            System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(sourceHandle);
            double dpi = g.DpiX/96;
+           g.Dispose();
 
 
            // The field initializers have already run, so this divides the primary screen's pixel
@@ -91,6 +92,7 @@ namespace PowerManagement
             IntPtr sourceHandle = ih.Handle;
             System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(sourceHandle);
             double dpi = g.DpiX / 96;
+            g.Dispose();
 
             m_ScreenWidth = (int)(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / dpi);
             m_ScreenHeight = (int)(System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / dpi);

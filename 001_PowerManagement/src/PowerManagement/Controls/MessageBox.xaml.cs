@@ -20,6 +20,8 @@ namespace PowerManagement.Controls
             m_CloseTimer = new System.Windows.Threading.DispatcherTimer();
             m_CloseTimer.Interval = new TimeSpan(0, 0, 1);
             m_CloseTimer.Tick += new EventHandler(Close_Tick);
+            // However the dialog closes, no later tick may set DialogResult on the closed window.
+            this.Closed += delegate { m_CloseTimer.IsEnabled = false; };
 
             // A countdown of 0 disables auto-close; any positive value closes after that many
             // one-second ticks.

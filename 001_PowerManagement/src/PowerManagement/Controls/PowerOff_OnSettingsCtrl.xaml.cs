@@ -116,8 +116,8 @@ namespace PowerManagement.Controls
         /// </summary>
         void m_RemindTimer_Tick(object sender, EventArgs e)
         {
-            // DoReminder is cleared after the dialog, so each reminder is shown only once until it
-            // is set true again.
+            // DoReminder is cleared before the dialog, whose own loop keeps this timer ticking, so
+            // each reminder is shown only once until it is set true again.
             if (App.wrapper.DoReminder && App.wrapper.Reminder)
             {
                 string MsgStr1 = Application.Current.FindResource("PowerOff_OnSettings_RemindMsg_Front").ToString();
@@ -135,8 +135,8 @@ namespace PowerManagement.Controls
                 MessageBox mb = new MessageBox(MsgStr1 + this.nud_Remind.Value.ToString() + MsgStr2,
                                             Application.Current.FindResource("Capital_ShutdownReminder").ToString(), false,
                             (int)nud_Remind.Value * 60 - 2);
-                mb.ShowDialog();
                 App.wrapper.DoReminder = false;
+                mb.ShowDialog();
                 // 如果点击了一键关机或一键休眠动作，电脑关机/休眠后，界面会刷新
                 // 没有做任何操作，刷新界面
                 if (mb != null && mb.DialogResult == false)

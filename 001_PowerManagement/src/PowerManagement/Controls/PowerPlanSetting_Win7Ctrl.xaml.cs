@@ -14,8 +14,8 @@ namespace PowerManagement.Controls
     {
         PowerPlanSettings m_SettingsForWin7 = new PowerPlanSettings();
         /// <summary>
-        /// Normal brightness of the currently active plan, read on each showing. It is restored
-        /// whenever a brightness slider is released.
+        /// Normal brightness of the currently active plan, read on each showing, or the one Apply
+        /// last put on the display. It is restored whenever a brightness slider is released.
         /// </summary>
         int m_MonitorOriBrightness;//原屏幕亮度
         /// <summary>
@@ -36,8 +36,8 @@ namespace PowerManagement.Controls
             sl_Brightness.SliderMin = App.wrapper.minBrightness;
             sl_PowerSaveBrightness.SliderMax = App.wrapper.maxBrightness;
             sl_PowerSaveBrightness.SliderMin = App.wrapper.minBrightness;
-            // The display-off slider covers 0 to 10, in minutes, since it is filled from
-            // TotalMinutes.
+            // The display-off slider covers 0 to 10 on the time scale of TimeSliderControl, which
+            // SetValue fills from TotalMinutes: 0 to 360 minutes.
             sl_CloseMonitor.SliderMax = 10;
             sl_CloseMonitor.SliderMin = 0;
             // Both brightness sliders preview on the display while dragged and revert on mouse up.
@@ -124,7 +124,7 @@ namespace PowerManagement.Controls
                     this.sl_Sleep.IsEnabled = true;
                     this.nud_CPUMaxState.IsEnabled = true;
                     this.nud_CPUMinState.IsEnabled = true;
-                    this.cb_IsNeedPasswordWhenRecoverFromStandBy.IsEnabled = true;
+                    this.cb_IsNeedPasswordWhenRecoverFromStandBy.IsEnabled = App.wrapper.IsAdmin();
                 }
                 else //非自定义模式下只有亮度控制（Brightness和PowerSaveBrightness）可以输入，其余组件都不可输入
                 {
@@ -180,6 +180,7 @@ namespace PowerManagement.Controls
             App.wrapper.SetPowerPlanSettings(plan, powerSet);
             //立即调节屏幕亮度
             App.wrapper.AdjustMonitorBrightness(powerSet.normalBrightness);
+            m_MonitorOriBrightness = powerSet.normalBrightness;
         }
         #endregion 保存按钮
 

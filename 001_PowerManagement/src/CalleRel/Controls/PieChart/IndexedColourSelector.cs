@@ -8,7 +8,7 @@ namespace CalleRel.Controls.PieChart
     public class IndexedColourSelector : DependencyObject, IColorSelector
     {
         public static readonly DependencyProperty BrushesProperty =
-            DependencyProperty.Register("BrushesProperty", typeof(Brush[]), typeof(IndexedColourSelector),
+            DependencyProperty.Register("Brushes", typeof(Brush[]), typeof(IndexedColourSelector),
             new UIPropertyMetadata());
 
         // Public
