@@ -261,13 +261,16 @@ namespace Valravia.PowerManagement.Tests
             int first = wrapper.ProcessUsage;
             System.Threading.Thread.Sleep(300);
             int idle = wrapper.ProcessUsage;
-            System.Threading.Tasks.Parallel.For(0, Environment.ProcessorCount, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = Environment.ProcessorCount }, core =>
+            // A thread of its own for each core, not the pool, which may be slow to add threads.
+            System.Threading.Thread[] cores = Enumerable.Range(0, Environment.ProcessorCount).Select(core => new System.Threading.Thread(() =>
             {
                 Stopwatch busy = Stopwatch.StartNew();
                 while (busy.ElapsedMilliseconds < 300)
                 {
                 }
-            });
+            })).ToArray();
+            Array.ForEach(cores, thread => thread.Start());
+            Array.ForEach(cores, thread => thread.Join());
             int usage = wrapper.ProcessUsage;
 
             Assert.InRange(first, 0, 100);
