@@ -124,7 +124,7 @@ namespace PowerManagement.Controls
                     this.sl_Sleep.IsEnabled = true;
                     this.nud_CPUMaxState.IsEnabled = true;
                     this.nud_CPUMinState.IsEnabled = true;
-                    this.cb_IsNeedPasswordWhenRecoverFromStandBy.IsEnabled = App.wrapper.IsAdmin();
+                    this.cb_IsNeedPasswordWhenRecoverFromStandBy.IsEnabled = true;
                 }
                 else //非自定义模式下只有亮度控制（Brightness和PowerSaveBrightness）可以输入，其余组件都不可输入
                 {
