@@ -30,11 +30,11 @@ namespace Valravia.PowerManagement
         /// Builds twelve monthly slots up front, so every other method can assume apcArray has
         /// exactly twelve non-null entries.
         /// </summary>
-        public APCStatistics(int reducedGame, int reducedWeb, int reducedMedia, int reducedOffice, int reducedUserDefined)
+        public APCStatistics(int consumptionGame, int consumptionWeb, int consumptionMedia, int consumptionOffice, int consumptionUserDefined)
         {
             apcArray = new AvgPowerConsumption[12];
             for (int i = 0; i < apcArray.Length; i++)
-                apcArray[i] = new AvgPowerConsumption(reducedGame, reducedWeb, reducedMedia, reducedOffice, reducedUserDefined);
+                apcArray[i] = new AvgPowerConsumption(consumptionGame, consumptionWeb, consumptionMedia, consumptionOffice, consumptionUserDefined);
         }
 
         /// <summary>
@@ -276,29 +276,29 @@ namespace Valravia.PowerManagement
                 // Exactly twelve groups, one for each apcArray slot, matched by position.
                 for (int i = 0; i < 12; i++)
                 {
-                    XmlElement powerPlan = doc.CreateElement("UsageHour");
-                    root.AppendChild(powerPlan);
+                    XmlElement usageHour = doc.CreateElement("UsageHour");
+                    root.AppendChild(usageHour);
 
                     XmlElement Year = doc.CreateElement("Year");
-                    powerPlan.AppendChild(Year);
+                    usageHour.AppendChild(Year);
 
                     XmlElement Month = doc.CreateElement("Month");
-                    powerPlan.AppendChild(Month);
+                    usageHour.AppendChild(Month);
 
                     XmlElement GamePlan = doc.CreateElement("GamePlan");
-                    powerPlan.AppendChild(GamePlan);
+                    usageHour.AppendChild(GamePlan);
 
                     XmlElement WebPlan = doc.CreateElement("WebPlan");
-                    powerPlan.AppendChild(WebPlan);
+                    usageHour.AppendChild(WebPlan);
 
                     XmlElement MediaPlan = doc.CreateElement("MediaPlan");
-                    powerPlan.AppendChild(MediaPlan);
+                    usageHour.AppendChild(MediaPlan);
 
                     XmlElement OfficePlan = doc.CreateElement("OfficePlan");
-                    powerPlan.AppendChild(OfficePlan);
+                    usageHour.AppendChild(OfficePlan);
 
                     XmlElement UserDefinedPlan = doc.CreateElement("UserDefinedPlan");
-                    powerPlan.AppendChild(UserDefinedPlan);
+                    usageHour.AppendChild(UserDefinedPlan);
 
                 }
 

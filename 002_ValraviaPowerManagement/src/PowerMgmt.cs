@@ -241,9 +241,9 @@ namespace Valravia.PowerManagement
                 uint maxBright = 0, minBright = 0, currentBright = 0;
                 // Only the first physical monitor behind the primary HMONITOR is read. Any other
                 // monitors are ignored.
-                PHYSICAL_MONITOR physical_monitor_array = (PHYSICAL_MONITOR)Marshal.PtrToStructure(ptrPhysical_monitor_array, typeof(PHYSICAL_MONITOR));
+                PHYSICAL_MONITOR physicalMonitor = (PHYSICAL_MONITOR)Marshal.PtrToStructure(ptrPhysical_monitor_array, typeof(PHYSICAL_MONITOR));
                 //short_brightness  
-                succeeded = MonitorProf.GetMonitorBrightness(physical_monitor_array.hPhysicalMonitor, ref minBright, ref currentBright, ref maxBright);
+                succeeded = MonitorProf.GetMonitorBrightness(physicalMonitor.hPhysicalMonitor, ref minBright, ref currentBright, ref maxBright);
                 MonitorProf.DestroyPhysicalMonitors(physical_monitor_count, ptrPhysical_monitor_array);
                 if (!succeeded)
                 {
@@ -567,10 +567,10 @@ namespace Valravia.PowerManagement
                 currentPlan = (PowerPlan)int.Parse(root.SelectSingleNode("CurrentPlan").InnerText.Trim());
 
                 //load power button action
-                bool w7action = bool.Parse(root.SelectSingleNode("PowerButtonAction").InnerText);
+                bool hibernateOnPowerButton = bool.Parse(root.SelectSingleNode("PowerButtonAction").InnerText);
                 // Only true is acted on. A stored false leaves the system button setting and the
                 // powerButtonAction field as they were.
-                if (w7action)
+                if (hibernateOnPowerButton)
                 {
                     // SetPowerButtonAction also calls SaveConfigFile, so this load rewrites the
                     // config file with the plan already read above.
@@ -949,7 +949,7 @@ namespace Valravia.PowerManagement
 
             IntPtr hmonitor;
             uint physical_monitor_count = 0;
-            IntPtr ptrPT = IntPtr.Zero;  //指向PHYSICAL_MONITOR[]的指针
+            IntPtr ptrPhysical_monitor_array = IntPtr.Zero;  //指向PHYSICAL_MONITOR[]的指针
             try
             {
                 hmonitor = MonitorProf.MonitorFromWindow(IntPtr.Zero, 1);
@@ -958,17 +958,17 @@ namespace Valravia.PowerManagement
                 {
                     return false;
                 }
-                ptrPT = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PHYSICAL_MONITOR)) * (int)Math.Max(physical_monitor_count, 1u));
-                bool succeeded2 = MonitorProf.GetPhysicalMonitorsFromHMONITOR(hmonitor, physical_monitor_count, ptrPT);
+                ptrPhysical_monitor_array = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(PHYSICAL_MONITOR)) * (int)Math.Max(physical_monitor_count, 1u));
+                bool succeeded2 = MonitorProf.GetPhysicalMonitorsFromHMONITOR(hmonitor, physical_monitor_count, ptrPhysical_monitor_array);
                 if (!succeeded2)
                 {
                     return false;
                 }
-                PHYSICAL_MONITOR pm = (PHYSICAL_MONITOR)Marshal.PtrToStructure(ptrPT, typeof(PHYSICAL_MONITOR));
+                PHYSICAL_MONITOR pm = (PHYSICAL_MONITOR)Marshal.PtrToStructure(ptrPhysical_monitor_array, typeof(PHYSICAL_MONITOR));
                 // A negative value such as the initial -1 becomes a very large uint here. What the
                 // monitor then does depends on the monitor API.
                 bool succeeded3 = MonitorProf.SetMonitorBrightness(pm.hPhysicalMonitor, (uint)brightness);
-                MonitorProf.DestroyPhysicalMonitors(physical_monitor_count, ptrPT);
+                MonitorProf.DestroyPhysicalMonitors(physical_monitor_count, ptrPhysical_monitor_array);
                 if (!succeeded3)
                 {
                     return false;
@@ -982,7 +982,7 @@ namespace Valravia.PowerManagement
             }
             finally
             {
-                Marshal.FreeCoTaskMem(ptrPT);
+                Marshal.FreeCoTaskMem(ptrPhysical_monitor_array);
             }
 
         }
@@ -1001,8 +1001,7 @@ namespace Valravia.PowerManagement
                     PowerSchemeForWinXP.PwrMgmtFunc.SetCurrentScheme(0);
                     break;
                 case WinVersion.Win7:
-                    Guid guid = new Guid("381b4222-f694-41f0-9685-ff5bb260df2e");
-                    PowerSchemeForWin7.PwrMgmtFunc.SetCurrentScheme(guid);
+                    PowerSchemeForWin7.PwrMgmtFunc.SetCurrentScheme(PowerSchemeForWin7.Win32.PowrProf.SCHEME_BALANCED);
                     break;
                 default:
                     DebugLogger.WriteLine("[ERROR]This function does not support the current OS!");

@@ -456,8 +456,7 @@ namespace Valravia.PowerManagement
             scheduler.SetTaskScheduler(regularShutdown, shutdownFrequency, reminder, reminderTimeSpan);
 
             // save scheduler file
-            bool result = scheduler.SaveSchedulerFile();
-            if (!result)
+            if (!scheduler.SaveSchedulerFile())
             {
                 return false;
             }

@@ -169,7 +169,7 @@ namespace Valravia.PowerManagement
                 frequency.dateTime.Hour, frequency.dateTime.Minute, frequency.dateTime.Second);
             // Everyday and SpecificDate use only the time of day from frequency.dateTime; OneTime
             // uses the stored date as well.
-            switch ((DateFrequency)frequency.dateFrequency)
+            switch (frequency.dateFrequency)
             {
                 case DateFrequency.Everyday:
 
