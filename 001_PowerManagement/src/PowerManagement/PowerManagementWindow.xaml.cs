@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
 
@@ -95,8 +93,7 @@ namespace PowerManagement
                 // Only XP and Windows 7 have a details page, so on any other OS no pages are
                 // added.
                 default:
-                    string exception = App.Current.FindResource("Main_OSVersionException").ToString();
-                    throw new Exception(exception);
+                    throw new Exception(App.Current.FindResource("Main_OSVersionException").ToString());
             }
 
             m_ControlDic.Add(btn_Effect.Name, powerEffectCtrl);
@@ -220,8 +217,7 @@ namespace PowerManagement
             // switches.
             if (ContextMenuGenerater.GetInstance().Gadget == null)
             {
-                Gadget gadget = new Gadget(this);
-                ContextMenuGenerater.GetInstance().Gadget = gadget;
+                ContextMenuGenerater.GetInstance().Gadget = new Gadget(this);
             }
             
             this.Visibility = Visibility.Hidden;
@@ -239,8 +235,7 @@ namespace PowerManagement
             // If help cannot be opened, a modal tip is shown and the window stays as it is.
             if (!succeed)
             {
-                Controls.MessageBox msgbox = new Controls.MessageBox(App.Current.FindResource("Text_UnDo").ToString(), App.Current.FindResource("Capital_Tips").ToString(), true);
-                msgbox.ShowDialog();
+                new Controls.MessageBox(App.Current.FindResource("Text_UnDo").ToString(), App.Current.FindResource("Capital_Tips").ToString(), true).ShowDialog();
             }
         }
     }

@@ -120,19 +120,19 @@ namespace PowerManagement.Controls
             // each reminder is shown only once until it is set true again.
             if (App.wrapper.DoReminder && App.wrapper.Reminder)
             {
-                string MsgStr1 = Application.Current.FindResource("PowerOff_OnSettings_RemindMsg_Front").ToString();
-                string MsgStr2 = Application.Current.FindResource("PowerOff_OnSettings_RemindMsg_Back").ToString();
+                string msgFront = Application.Current.FindResource("PowerOff_OnSettings_RemindMsg_Front").ToString();
+                string msgBack = Application.Current.FindResource("PowerOff_OnSettings_RemindMsg_Back").ToString();
                 if (App.wrapper.PowerButtonAction)
                 {
-                    MsgStr2 += Application.Current.FindResource("PowerOff_OnSettings_Hibernate").ToString();
+                    msgBack += Application.Current.FindResource("PowerOff_OnSettings_Hibernate").ToString();
                 }
                 else
                 {
-                    MsgStr2 += Application.Current.FindResource("PowerOff_OnSettings_Shutdown").ToString();
+                    msgBack += Application.Current.FindResource("PowerOff_OnSettings_Shutdown").ToString();
                 }
                 // The last argument is a timeout of the reminder minutes in seconds less two; for
                 // 5 minutes this is 298.
-                MessageBox mb = new MessageBox(MsgStr1 + this.nud_Remind.Value.ToString() + MsgStr2,
+                MessageBox mb = new MessageBox(msgFront + this.nud_Remind.Value.ToString() + msgBack,
                                             Application.Current.FindResource("Capital_ShutdownReminder").ToString(), false,
                             (int)nud_Remind.Value * 60 - 2);
                 App.wrapper.DoReminder = false;
@@ -254,7 +254,7 @@ namespace PowerManagement.Controls
         /// </summary>
         private void btn_Apply_Click(object sender, RoutedEventArgs e)
         {
-            bool isNull = true;
+            bool noWeekdayTicked = true;
             bool[] weekday = new bool[7];
             // The loop covers m_WeekDays, which always holds seven entries, so it fills the whole
             // array.
@@ -263,16 +263,15 @@ namespace PowerManagement.Controls
                 weekday[i] = m_WeekDays[i].IsChecked;
                 if (weekday[i])
                 {
-                    isNull = false;
+                    noWeekdayTicked = false;
                 }
             }
             // A weekly schedule with no weekday ticked is refused before anything is saved.
             if (this.cb_ShutdownByTime.IsChecked == true && m_Df == Valravia.PowerManagement.DateFrequency.DF_WEEKLY
-                && isNull)
+                && noWeekdayTicked)
             {
-                MessageBox mb = new MessageBox(Application.Current.FindResource("PowerOff_OnSettings_NullWeekDay").ToString(),
-                    Application.Current.FindResource("Capital_Tips").ToString(), true);
-                mb.ShowDialog();
+                new MessageBox(Application.Current.FindResource("PowerOff_OnSettings_NullWeekDay").ToString(),
+                    Application.Current.FindResource("Capital_Tips").ToString(), true).ShowDialog();
                 return;
             }
             // The timer is switched before the settings are saved, so it matches the reminder
@@ -289,7 +288,7 @@ namespace PowerManagement.Controls
             // The date part always comes from dpDate, even for daily or weekly schedules.
             DateTime date = (DateTime)dpDate.Value;
             // Only the hour and minute are used from this value; the seconds are always zero.
-            DateTime time = new DateTime(1, 1, 1, (int)tud_ChangeTimeControl.Hour, (int)tud_ChangeTimeControl.Min, 0);
+            DateTime time = new DateTime(1, 1, 1, tud_ChangeTimeControl.Hour, tud_ChangeTimeControl.Min, 0);
             Valravia.PowerManagement.TimeFrequency tf = new Valravia.PowerManagement.TimeFrequency()
             {
                 weekday = weekday,

@@ -19,8 +19,8 @@ namespace PowerManagement.Controls
         /// </summary>
         List<IndexButton> m_ToggleButtonList = new List<IndexButton>(5);
         /// <summary>
-        /// The progress bar's grid is 345 pixels wide, and line 560 uses 345 directly, so the XAML
-        /// width, this constant and that number must stay equal.
+        /// The progress bar's grid is 345 pixels wide, so the XAML width and this constant must
+        /// stay equal.
         /// </summary>
         private const int PROCESS_BAR_MAX_LENGTH = 345;
         private int m_SelectedButtonIndex = 0;
@@ -176,8 +176,7 @@ namespace PowerManagement.Controls
             CurSelectedPlan = (Valravia.PowerManagement.PowerPlan)(m_ToggleButtonList[m_SelectedButtonIndex].Tag);
             int powerConsumptionRatio = App.wrapper.GetPowerConsumptionRatio(CurSelectedPlan);
         
-            string planDes =Application.Current.FindResource("PowerPlan_" + PowerManagementWindow.SelectedMode + "_Des") as string;
-            this.tb_PowerPlanDescription.Text = planDes;
+            this.tb_PowerPlanDescription.Text = Application.Current.FindResource("PowerPlan_" + PowerManagementWindow.SelectedMode + "_Des") as string;
             this.tb_PowerPlanDescription2.Text = Application.Current.FindResource("PowerPlan_" + PowerManagementWindow.SelectedMode + "_Des2") as string
                 + powerConsumptionRatio.ToString() + "%";
             SetPowerConsumptionRatio();
@@ -211,7 +210,7 @@ namespace PowerManagement.Controls
             // Shrinks the bar by its right margin. A ratio of 60 gives 345 - 0.6 * 345 = 138
             // pixels of margin, leaving 207 shown. A ratio of 0 hides the bar, and anything over
             // 100 gives a negative margin.
-            tk.Right = PROCESS_BAR_MAX_LENGTH - powerConsumptionRatio * 0.01f * 345;
+            tk.Right = PROCESS_BAR_MAX_LENGTH - powerConsumptionRatio * 0.01f * PROCESS_BAR_MAX_LENGTH;
             this.bd_ProcessBar.Margin = tk;
         }
 
@@ -220,8 +219,7 @@ namespace PowerManagement.Controls
         /// </summary>
         private void IndexButtonMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            RoutedEventArgs re = new RoutedEventArgs(Button.ClickEvent);
-            this.btn_Setting.RaiseEvent(re);
+            this.btn_Setting.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         }
     }
 }

@@ -98,7 +98,7 @@ namespace PowerManagement.Controls
                 this.sl_Brightness.SetValue(m_SettingsForWin7.normalBrightness);
                 this.sl_HardDiskStop.SetValue((int)m_SettingsForWin7.diskOffTime.TotalMinutes);
                 this.sl_Hibernate.SetValue((int)m_SettingsForWin7.hibernateTime.TotalMinutes);
-                this.sl_PowerSaveBrightness.SetValue((int)m_SettingsForWin7.idleBrightness);
+                this.sl_PowerSaveBrightness.SetValue(m_SettingsForWin7.idleBrightness);
                 this.sl_PowerSaveBrightnessTime.SetValue((int)m_SettingsForWin7.monitorIdleTime.TotalMinutes);
                 this.sl_Sleep.SetValue((int)m_SettingsForWin7.standByTime.TotalMinutes);
                 this.cb_IsNeedPasswordWhenRecoverFromStandBy.IsChecked = m_SettingsForWin7.requirePassword;
@@ -109,7 +109,7 @@ namespace PowerManagement.Controls
                 // Read from the active plan, so releasing a slider restores the active plan's
                 // brightness, not the selected plan's.
                 App.wrapper.GetPowerPlanSettings(App.wrapper.CurrentPowerPlan, ref powerPlanSettings);
-                m_MonitorOriBrightness = (int)powerPlanSettings.normalBrightness;
+                m_MonitorOriBrightness = powerPlanSettings.normalBrightness;
                 
                 //UI状态的控制
                 //自定义是可有输入的

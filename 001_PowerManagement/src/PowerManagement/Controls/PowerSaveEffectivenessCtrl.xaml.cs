@@ -197,7 +197,7 @@ namespace PowerManagement.Controls
 
             // Month label highlighting uses the bar's position, not its month, since labels are
             // laid out in bar order.
-            HistogramSelected(sp_Histogram.Children.IndexOf(sender as UIElement));
+            HistogramSelected(sp_Histogram.Children.IndexOf(hb));
         }
 
         private void HistogramSelected(int index)

@@ -14,7 +14,7 @@ namespace PowerManagement.Controls
         /// Size must equal LINE_COUNT. The point array holds one more entry because 13 segments
         /// need 14 endpoints.
         /// </summary>
-        System.Windows.Shapes.Line[] m_ProcessorUsageLineArray = new System.Windows.Shapes.Line[13];
+        System.Windows.Shapes.Line[] m_ProcessorUsageLineArray = new System.Windows.Shapes.Line[LINE_COUNT];
         DispatcherTimer m_OneSecTickTimer = new DispatcherTimer();
         const int LINE_COUNT = 13;
         int[] m_ProcessorUsagePointArray = new int[LINE_COUNT + 1];

@@ -24,13 +24,13 @@ namespace CalleRel.Controls.PieChart
 
             ///This allows us to get hold of the items index, which then allows us to retrieve the corresponding colour index.
             ///If we were using a list box to display our objects then we could use a FindAncestor RelativeSource binding
-            ///to get hold of the ListBoxItem, which we could then use myself.ItemContainerGenerator.IndexFromContainer(container)
+            ///to get hold of the ListBoxItem, which we could then use itemsControl.ItemContainerGenerator.IndexFromContainer(container)
             ///to get its index. However the ListBoxItems are not directly available so we need to get hold of them another way
 
             DependencyObject container = Helpers.FindElementOfTypeUp(frameworkElement, typeof(ListBoxItem));
-            ItemsControl myself = ItemsControl.ItemsControlFromItemContainer(container);
-            Legend legend = (Legend)Helpers.FindElementOfTypeUp(myself, typeof(Legend));
-            CollectionView items = (CollectionView)CollectionViewSource.GetDefaultView(myself.DataContext);
+            ItemsControl itemsControl = ItemsControl.ItemsControlFromItemContainer(container);
+            Legend legend = (Legend)Helpers.FindElementOfTypeUp(itemsControl, typeof(Legend));
+            CollectionView items = (CollectionView)CollectionViewSource.GetDefaultView(itemsControl.DataContext);
             // The index comes from the item's position in the default view of the items'
             // DataContext, keeping legend colours aligned with slices.
             int index = items.IndexOf(item);

@@ -19,17 +19,15 @@ namespace CalleRel.Controls.PieChart
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             TextBlock textBlock = (TextBlock)value;
-            object obj = textBlock.Tag;
+            object item = textBlock.Tag;
 
-            DependencyObject itemContainer = Helpers.FindElementOfTypeUp(value as System.Windows.Media.Visual, typeof(ListBoxItem));
+            DependencyObject itemContainer = Helpers.FindElementOfTypeUp(textBlock, typeof(ListBoxItem));
             ItemsControl itemsControl = ItemsControl.ItemsControlFromItemContainer(itemContainer);
             Legend legend = (Legend)Helpers.FindElementOfTypeUp(itemsControl, typeof(Legend));
-            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(obj);
+            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(item);
             // PlottedProperty must name a property of the Tag object. The collection indexer
             // yields null for an unknown name, and GetValue then throws.
-            object item = properties[legend.PlottedProperty].GetValue(obj);
-
-            return item;
+            return properties[legend.PlottedProperty].GetValue(item);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
